@@ -44,7 +44,7 @@ namespace FireFormPDF.Forms2023
 
 			// Recipient kind repeats a form across its page's slots. Otherwise forms fill slots in
 			// sequence, one per page.
-			List<List<FieldData>> parametrizedData = FillFormsData(data, 1, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
+			List<List<FieldData>> parametrizedData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
 			
 			Assembly pdftemplate = Assembly.GetExecutingAssembly();
 			Stream str = pdftemplate.GetManifestResourceStream(RESOURCE_NAME);
@@ -78,7 +78,7 @@ namespace FireFormPDF.Forms2023
 				data.Add(form);
 			}
 
-			List<List<FieldData>> parametrizedData = FillFormsData(data, 1, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
+			List<List<FieldData>> parametrizedData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
 			
 			Assembly pdftemplate = Assembly.GetExecutingAssembly();
 			Stream str = pdftemplate.GetManifestResourceStream(RESOURCE_NAME);

@@ -19,7 +19,7 @@ namespace FireFormPDF.Forms2023 {
 	/// 5131&#95;L1099DIV&#45;CopyB&#45;Backer&#45;FrVwing&#45;2023.pdf
 	/// </summary>
 	[FormType("1099-DIV")]
-	[FormYear((Int16)2023)]
+	[FormYear(2023)]
 	[Print("5131_L1099DIV-CopyB-Backer-FrVwing-2023.pdf")]	
 	public class Print_5131_L1099DIV_CopyB_Backer_FrVwing_2023 : IPrint {		
 		/// <summary>
@@ -62,7 +62,7 @@ namespace FireFormPDF.Forms2023 {
 
 			List<List<FieldData>> data = this.FillFormsData(
 				allData, 
-				(Int32)FORMS_PER_PAGE, 
+				FORMS_PER_PAGE, 
 				parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage,
 				parameters.DefaultData
 			);
@@ -97,7 +97,7 @@ namespace FireFormPDF.Forms2023 {
 
 			List<List<FieldData>> data = this.FillFormsData(
 				allData, 
-				(Int32)FORMS_PER_PAGE, 
+				FORMS_PER_PAGE, 
 				parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage,
 				parameters.DefaultData
 			);

@@ -46,7 +46,7 @@ namespace FireFormPDF.Forms2023
 
 			// For the Recipient kind, each form's fields are repeated for every slot on its own
 			// page. Other kinds pack successive forms into slots, one form per page here.
-			List<List<FieldData>> parametrizedData = FillFormsData(data, 1, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
+			List<List<FieldData>> parametrizedData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
 			
 			Assembly pdftemplate = Assembly.GetExecutingAssembly();
 			Stream str = pdftemplate.GetManifestResourceStream(RESOURCE_NAME);
@@ -80,7 +80,7 @@ namespace FireFormPDF.Forms2023
 				data.Add(form);
 			}
 
-			List<List<FieldData>> parametrizedData = FillFormsData(data, 1, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
+			List<List<FieldData>> parametrizedData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
 			
 			Assembly pdftemplate = Assembly.GetExecutingAssembly();
 			Stream str = pdftemplate.GetManifestResourceStream(RESOURCE_NAME);

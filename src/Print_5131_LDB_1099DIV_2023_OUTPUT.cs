@@ -19,7 +19,7 @@ namespace FireFormPDF.Forms2023 {
 	/// 5131&#95;LDB&#45;1099DIV&#45;2023&#95;OUTPUT.pdf
 	/// </summary>
 	[FormType("1099-DIV")]
-	[FormYear((Int16)2023)]
+	[FormYear(2023)]
 	[Print("5131_LDB-1099DIV-2023_OUTPUT.pdf")]	
 	public class Print_5131_LDB_1099DIV_2023_OUTPUT : IPrint {		
 		/// <summary>
@@ -62,7 +62,7 @@ namespace FireFormPDF.Forms2023 {
 
 			List<List<FieldData>> data = this.FillFormsData(
 				allData, 
-				(Int32)FORMS_PER_PAGE, 
+				FORMS_PER_PAGE, 
 				parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage,
 				parameters.DefaultData
 			);
@@ -97,7 +97,7 @@ namespace FireFormPDF.Forms2023 {
 
 			List<List<FieldData>> data = this.FillFormsData(
 				allData, 
-				(Int32)FORMS_PER_PAGE, 
+				FORMS_PER_PAGE, 
 				parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage,
 				parameters.DefaultData
 			);

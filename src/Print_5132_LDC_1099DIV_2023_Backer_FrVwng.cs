@@ -19,7 +19,7 @@ namespace FireFormPDF.Forms2023 {
 	/// 5132&#95;LDC&#45;1099DIV&#45;2023&#45;Backer&#45;FrVwng.pdf
 	/// </summary>
 	[FormType("1099-DIV")]
-	[FormYear((Int16)2023)]
+	[FormYear(2023)]
 	[Print("5132_LDC-1099DIV-2023-Backer-FrVwng.pdf")]	
 	public class Print_5132_LDC_1099DIV_2023_Backer_FrVwng : IPrint {		
 		/// <summary>
@@ -62,7 +62,7 @@ namespace FireFormPDF.Forms2023 {
 
 			List<List<FieldData>> data = this.FillFormsData(
 				allData, 
-				(Int32)FORMS_PER_PAGE, 
+				FORMS_PER_PAGE, 
 				parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage,
 				parameters.DefaultData
 			);
@@ -97,7 +97,7 @@ namespace FireFormPDF.Forms2023 {
 
 			List<List<FieldData>> data = this.FillFormsData(
 				allData, 
-				(Int32)FORMS_PER_PAGE, 
+				FORMS_PER_PAGE, 
 				parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage,
 				parameters.DefaultData
 			);

@@ -43,7 +43,7 @@ namespace FireFormPDF.Forms2023
 
 			// Recipient kind fills both slots of a page with the same form. Other kinds put two
 			// different forms per page.
-			List<List<FieldData>> parametrizedData = FillFormsData(data, 2, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
+			List<List<FieldData>> parametrizedData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
 			
 			Assembly pdftemplate = Assembly.GetExecutingAssembly();
 			Stream str = pdftemplate.GetManifestResourceStream(RESOURCE_NAME);
@@ -77,7 +77,7 @@ namespace FireFormPDF.Forms2023
 				data.Add(form);
 			}
 
-			List<List<FieldData>> parametrizedData = FillFormsData(data, 2, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
+			List<List<FieldData>> parametrizedData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
 			
 			Assembly pdftemplate = Assembly.GetExecutingAssembly();
 			Stream str = pdftemplate.GetManifestResourceStream(RESOURCE_NAME);
