@@ -22,9 +22,7 @@ namespace FireFormPDF.Forms2023
 		/// </summary>
 		public List<FireFormInterfaces.Forms2023.I_1099_DIV> ExtractOperableItems(List<object> objects)
 		{
-			var forms = objects.Where(q => typeof(FireFormInterfaces.Forms2023.I_1099_DIV).IsAssignableFrom(q.GetType())).Select(q=>(FireFormInterfaces.Forms2023.I_1099_DIV)q).ToList();
-	
-			return forms;
+			return objects.Where(q => typeof(FireFormInterfaces.Forms2023.I_1099_DIV).IsAssignableFrom(q.GetType())).Select(q=>(FireFormInterfaces.Forms2023.I_1099_DIV)q).ToList();
 		}
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
 		{
@@ -146,8 +144,7 @@ namespace FireFormPDF.Forms2023
 					{
 						// A default applies to a slot only when its name ends with that slot
 						// number.
-						List<FieldData> defData = defaultData.Where(q => q.Name.EndsWith(formNo.ToString())).ToList();
-						lst.AddRange(defData);
+						lst.AddRange(defaultData.Where(q => q.Name.EndsWith(formNo.ToString())));
 					}
 					if (formNo >= numberOfFormsPerPage)
 					{

@@ -29,9 +29,7 @@ namespace FireFormPDF.Forms2023
 			Type resultType = typeof(I_1099_DIV);
 			// Keeps only items that implement I_1099_DIV, in input order. A null item throws when
 			// GetType is called on it.
-			List<I_1099_DIV> results = objects.Where(q => resultType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_DIV)q).ToList();
-
-			return results;
+			return objects.Where(q => resultType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_DIV)q).ToList();
 		}
 
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -162,8 +160,7 @@ namespace FireFormPDF.Forms2023
 					{
 						// Only default fields whose name ends with "1" are added, since the slot
 						// number is always 1 here.
-						var temp = defaultData.Where(q => q.Name.EndsWith(formNo.ToString())).ToList();
-						dataForOnePage.AddRange(temp);
+						dataForOnePage.AddRange(defaultData.Where(q => q.Name.EndsWith(formNo.ToString())));
 					}
 
 					if (formNo >= numberOfFormsPerPage)

@@ -39,10 +39,9 @@ namespace FireFormPDF.Forms2023 {
 		/// </summary>
 		public List<I_1099_DIV> ExtractOperableItems(List<object> objects) {
 			Type type = typeof(I_1099_DIV);
-			List<I_1099_DIV> ret = objects
+			return objects
 						.Where( q => type.IsAssignableFrom(q.GetType()) )
 						.Select( q => (I_1099_DIV)q).ToList();
-			return ret;			
 		}
 		public System.IO.Stream PrintToPDF(List<object> forms, PrintParameters parameters) {
 			List<I_1099_DIV> operableForms = this.ExtractOperableItems(forms);
@@ -160,8 +159,7 @@ namespace FireFormPDF.Forms2023 {
 					// Add the default data to the new list:
 					if (defaultData.Count > 0) {
 						// Only add the default data for the currently mapped recipient:
-						var defDat = defaultData.Where(q => q.Name.EndsWith(formNo.ToString())).ToList();
-						newList.AddRange(defDat);
+						newList.AddRange(defaultData.Where(q => q.Name.EndsWith(formNo.ToString())));
 					}
 					// Start a new page?
 					if (formNo >= numberOfFormsPerPage) {

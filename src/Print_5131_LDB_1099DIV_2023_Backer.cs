@@ -30,9 +30,7 @@ namespace FireFormPDF.Forms2023
 			Type resultType = typeof(I_1099_DIV);
 			// Keeps only items that implement I_1099_DIV, in input order. A null item throws when
 			// GetType is called on it.
-			List<I_1099_DIV> results = objects.Where(q => resultType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_DIV)q).ToList();
-
-			return results;
+			return objects.Where(q => resultType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_DIV)q).ToList();
 		}
 
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -163,8 +161,7 @@ namespace FireFormPDF.Forms2023
 					{
 						// Only default fields whose name ends with the current slot number go with
 						// this form.
-						var temp = defaultData.Where(q => q.Name.EndsWith(formNo.ToString())).ToList();
-						dataForOnePage.AddRange(temp);
+						dataForOnePage.AddRange(defaultData.Where(q => q.Name.EndsWith(formNo.ToString())));
 					}
 
 					if (formNo >= numberOfFormsPerPage)

@@ -22,9 +22,7 @@ namespace FireFormPDF.Forms2023
 		/// </summary>
 		public List<FireFormInterfaces.Forms2023.I_1099_DIV> ExtractOperableItems(List<object> objects)
 		{
-			var forms = objects.Where(q => typeof(FireFormInterfaces.Forms2023.I_1099_DIV).IsAssignableFrom(q.GetType())).Select(q=>(FireFormInterfaces.Forms2023.I_1099_DIV)q).ToList();
-	
-			return forms;
+			return objects.Where(q => typeof(FireFormInterfaces.Forms2023.I_1099_DIV).IsAssignableFrom(q.GetType())).Select(q=>(FireFormInterfaces.Forms2023.I_1099_DIV)q).ToList();
 		}
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
 		{
@@ -145,8 +143,7 @@ namespace FireFormPDF.Forms2023
 					if(defaultData.Count>0)
 					{
 						// Defaults are matched to a slot by a name ending in that slot's number.
-						List<FieldData> defData = defaultData.Where(q => q.Name.EndsWith(formNo.ToString())).ToList();
-						lst.AddRange(defData);
+						lst.AddRange(defaultData.Where(q => q.Name.EndsWith(formNo.ToString())));
 					}
 					if (formNo >= numberOfFormsPerPage)
 					{

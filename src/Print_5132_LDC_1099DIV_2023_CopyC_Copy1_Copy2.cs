@@ -21,9 +21,7 @@ namespace FireFormPDF.Forms2023
 		/// </summary>
 		public List<FireFormInterfaces.Forms2023.I_1099_DIV> ExtractOperableItems(List<object> objects)
 		{
-			var forms = objects.Where(q => typeof(FireFormInterfaces.Forms2023.I_1099_DIV).IsAssignableFrom(q.GetType())).Select(q=>(FireFormInterfaces.Forms2023.I_1099_DIV)q).ToList();
-	
-			return forms;
+			return objects.Where(q => typeof(FireFormInterfaces.Forms2023.I_1099_DIV).IsAssignableFrom(q.GetType())).Select(q=>(FireFormInterfaces.Forms2023.I_1099_DIV)q).ToList();
 		}
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
 		{
@@ -145,8 +143,7 @@ namespace FireFormPDF.Forms2023
 					{
 						// Only defaults ending in this slot's number are applied, e.g. names
 						// ending in "2" for the lower slot.
-						List<FieldData> defData = defaultData.Where(q => q.Name.EndsWith(formNo.ToString())).ToList();
-						lst.AddRange(defData);
+						lst.AddRange(defaultData.Where(q => q.Name.EndsWith(formNo.ToString())));
 					}
 					if (formNo >= numberOfFormsPerPage)
 					{
