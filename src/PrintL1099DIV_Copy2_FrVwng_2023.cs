@@ -103,8 +103,8 @@ namespace FireFormPDF.Forms2023
 
 			var tempFiles = generate.SaveToFiles();
 			// The offsets shift the output to line up with preprinted paper.
-			Render printBack = new Render(tempFiles, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-			printBack.PrintPdf();
+			Render printer = new Render(tempFiles, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+			printer.PrintPdf();
 		}
 
 		/// <summary>

@@ -44,8 +44,8 @@ namespace FireFormPDF.Forms2023
 			// forms to slots in order, one per page.
 			List<List<FieldData>> parametrizedData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
 			
-			Assembly pdftemplate = Assembly.GetExecutingAssembly();
-			Stream str = pdftemplate.GetManifestResourceStream(RESOURCE_NAME);
+			Assembly assembly = Assembly.GetExecutingAssembly();
+			Stream str = assembly.GetManifestResourceStream(RESOURCE_NAME);
 			Generate gen = new Generate(str, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.TEST);
 			foreach (var form in parametrizedData)
 			{
@@ -78,8 +78,8 @@ namespace FireFormPDF.Forms2023
 
 			List<List<FieldData>> parametrizedData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
 			
-			Assembly pdftemplate = Assembly.GetExecutingAssembly();
-			Stream str = pdftemplate.GetManifestResourceStream(RESOURCE_NAME);
+			Assembly assembly = Assembly.GetExecutingAssembly();
+			Stream str = assembly.GetManifestResourceStream(RESOURCE_NAME);
 			Generate gen = new Generate(str, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.TEST);
 
 			foreach (var form in parametrizedData)
