@@ -16,7 +16,7 @@ namespace FireFormPDF.Forms2023 {
 	/// for tax year:
 	/// 2023
 	/// using PDF template:
-	/// 5131&#95;L1099DIV&#45;CopyB&#45;Backer&#45;FrVwing&#45;2023.pdf
+	/// 5131_L1099DIV-CopyB-Backer-FrVwing-2023.pdf
 	/// </summary>
 	[FormType("1099-DIV")]
 	[FormYear(2023)]

@@ -16,7 +16,7 @@ namespace FireFormPDF.Forms2023 {
 	/// for tax year:
 	/// 2023
 	/// using PDF template:
-	/// 5131&#95;LDB&#45;1099DIV&#45;2023&#95;OUTPUT.pdf
+	/// 5131_LDB-1099DIV-2023_OUTPUT.pdf
 	/// </summary>
 	[FormType("1099-DIV")]
 	[FormYear(2023)]

@@ -16,7 +16,7 @@ namespace FireFormPDF.Forms2023 {
 	/// for tax year:
 	/// 2023
 	/// using PDF template:
-	/// 5132&#95;LDC&#45;1099DIV&#45;2023&#45;Backer&#45;FrVwng.pdf
+	/// 5132_LDC-1099DIV-2023-Backer-FrVwng.pdf
 	/// </summary>
 	[FormType("1099-DIV")]
 	[FormYear(2023)]
