@@ -87,8 +87,8 @@ namespace FireFormPDF.Forms2023
 				gen.ApplyDataToPage(form);
 			}
 			// Printing uses the saved page files with the pre-printed paper offsets applied.
-			List<string> templates = gen.SaveToFiles();
-			Render render = new Render(templates, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+			List<string> pageFiles = gen.SaveToFiles();
+			Render render = new Render(pageFiles, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
 			render.PrintPdf();
 		}
 		/// <summary>

@@ -90,8 +90,8 @@ namespace FireFormPDF.Forms2023
 			}
 			// Each saved page file is printed with the pre-printed paper position and size
 			// offsets.
-			List<string> templates = gen.SaveToFiles();
-			Render render = new Render(templates, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+			List<string> pageFiles = gen.SaveToFiles();
+			Render render = new Render(pageFiles, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
 			render.PrintPdf();
 		}
 		/// <summary>

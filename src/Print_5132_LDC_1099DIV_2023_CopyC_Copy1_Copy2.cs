@@ -86,8 +86,8 @@ namespace FireFormPDF.Forms2023
 				gen.ApplyDataToPage(form);
 			}
 			// Sends the saved page files to the printer, shifted by the pre-printed offsets.
-			List<string> templates = gen.SaveToFiles();
-			Render render = new Render(templates, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+			List<string> pageFiles = gen.SaveToFiles();
+			Render render = new Render(pageFiles, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
 			render.PrintPdf();
 		}
 		/// <summary>
